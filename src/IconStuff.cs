@@ -4,7 +4,7 @@
  * sprite, or a game sprite loaded by address, and may replace its buffColor. Except for the
  * stock-threshold overload, every ReplaceIcon ends in the Sprite overload, which records the buff
  * in SimplifiedBuffIconsMain.buffsToGive and, in debug mode, writes the tinted old and new icons
- * as PNGs. Bundle sprites are cached by name in _iconCache, which SetNewIcons drops at its end.
+ * as PNGs. Bundle sprites are cached by name in _iconCache, which SetNewIcons empties at its end.
  * Quality variants of the lantern buff are handled separately once the buff catalog is available.
  */
 using System;
@@ -215,7 +215,7 @@ namespace SimplifiedBuffIcons {
 			}
 
 			// release the memory
-			_iconCache = null;
+			_iconCache.Clear();
 		}
 
 		/// <summary>
@@ -267,7 +267,7 @@ namespace SimplifiedBuffIcons {
 
 		/// <summary>
 		/// The bundle sprite name is nameOverride or, by default, the buff's current icon name, so
-		/// bundle sprites must carry the game's icon names. _iconCache must be non-null here. A
+		/// bundle sprites must carry the game's icon names. A
 		/// failed load logs a warning and leaves the buff untouched.
 		/// </summary>
 		public static void ReplaceIcon(this BuffDef buff, Color colour, bool changeColour, [CanBeNull] string nameOverride = null) {

@@ -1,5 +1,4 @@
 using BepInEx;
-using HGCSharpUtils;
 using RoR2BepInExPack;
 using RoR2;
 using RoR2.ContentManagement;
@@ -11,44 +10,15 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace SimplifiedBuffIcons {
-    [BepInPlugin(GUID, MODNAME, VERSION)]
-    [BepInDependency("___riskofthunder.RoR2BepInExPack", BepInDependency.DependencyFlags.HardDependency)]
-    public class SimplifiedBuffIconsMain : BaseUnityPlugin {
-        public const string GUID = "com.zenmetia.simplifiedbufficons";
-        public const string MODNAME = "Simplified Buff Icons";
-        public const string VERSION = "1.0.0";
-        private static List<BuffDef> buffsToGive = new List<BuffDef>();
+    public partial class SimplifiedBuffIconsMain : BaseUnityPlugin {
         private static AssetBundle mainBundle;
-        public static PluginInfo pluginInfo { get; private set; }
         public static SimplifiedBuffIconsMain instance { get; private set; }
         /// <summary>
         /// This points to an "Icons" folder next to the plugin assembly.
         /// </summary>
         internal static DirectoryInfo exportDirectory = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Icons"));
 
-        private static string AssetBundlePath => Path.Combine(Path.GetDirectoryName(pluginInfo.Location), "SimplifiedBuffIconsAssets");
         private Dictionary<string, Sprite> iconCache = new Dictionary<string, Sprite>();
-
-        private void Awake() {
-            instance = this;
-            pluginInfo = Info;
-            // The bundle must sit beside the plugin file before SetNewIcons runs, since every
-            // name-based replacement reads from it.
-            mainBundle = AssetBundle.LoadFromFile(AssetBundlePath);
-
-            BuffCatalog.availability.CallWhenAvailable(SetNewIcons);
-        }
-
-        [ConCommand(commandName = "buff_icon_test", flags = RoR2.ConVarFlags.None, helpText = "SimplifiedBuffIcons Test")]
-        private static void CCBuffIconTest(ConCommandArgs args) {
-            // Needs a run with at least one player whose body exists. Index 0 or a null body
-            // throws otherwise.
-            var body = PlayerCharacterMasterController.instances[0].body;
-            foreach (var buff in buffsToGive) {
-                // Adds one stack of every buff changed by this plugin.
-                body.AddUnmanagedBuff(buff, 1);
-            }
-        }
 
         /// <summary>
         /// Runs once the buff catalog is ready. Ends by setting iconCache to null, so the

@@ -14,7 +14,6 @@ using RoR2.ContentManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.Events;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace SimplifiedBuffIcons
@@ -23,7 +22,7 @@ namespace SimplifiedBuffIcons
     [BepInDependency("com.bepis.r2api.content_management", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.Gorakh.ItemQualities", BepInDependency.DependencyFlags.SoftDependency)]
     [BepInPlugin(GUID, MODNAME, VERSION)]
-    public class SimplifiedBuffIconsMain : BaseUnityPlugin
+    public partial class SimplifiedBuffIconsMain : BaseUnityPlugin
     {
         public const string GUID = "com.zenmetia.simplifiedbufficons";
         public const string MODNAME = "Simplified Buff Icons";
