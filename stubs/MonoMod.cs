@@ -4,16 +4,12 @@
  */
 namespace Mono.Cecil {
 	public class MethodDefinition {
-		public MethodDefinition(string fullName) => FullName = fullName;
-
 		public string FullName { get; }
 	}
 }
 
 namespace MonoMod.Cil {
 	public class ILCursor {
-		public ILCursor(Mono.Cecil.MethodDefinition method) => Method = method;
-
 		public Mono.Cecil.MethodDefinition Method { get; }
 	}
 }
