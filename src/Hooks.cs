@@ -32,22 +32,22 @@ namespace SimplifiedBuffIcons {
 			var roasted = self.HasBuff(DLC2Content.Buffs.CookingRoasted);
 			var rolled = self.HasBuff(DLC2Content.Buffs.CookingRolled);
 				
-			var buffs = ChefBuffDef.ChefCookingMarks.None;
+			var marks = ChefBuffDef.ChefCookingMarks.None;
 
 			if (chopped)
-				buffs |= ChefBuffDef.ChefCookingMarks.Chopped;
+				marks |= ChefBuffDef.ChefCookingMarks.Chopped;
 
 			if (oiled)
-				buffs |= ChefBuffDef.ChefCookingMarks.Oiled;
+				marks |= ChefBuffDef.ChefCookingMarks.Oiled;
 
 			if (roasted)
-				buffs |= ChefBuffDef.ChefCookingMarks.Roasted;
+				marks |= ChefBuffDef.ChefCookingMarks.Roasted;
 
 			if (rolled)
-				buffs |= ChefBuffDef.ChefCookingMarks.Rolled;
+				marks |= ChefBuffDef.ChefCookingMarks.Rolled;
 
 			// For example, Chopped and Rolled give 1|8 = 9 stacks, and no marks give 0.
-			self.SetBuffCount(Content.StackedMarks.buffIndex, (int) buffs);
+			self.SetBuffCount(Content.StackedMarks.buffIndex, (int) marks);
 		}
 	}
 }

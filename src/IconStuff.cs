@@ -149,9 +149,9 @@ namespace SimplifiedBuffIcons {
 				if (IconConfig.faradaySpur.Value) {
 					// The base icon is greyed, while stock override 0 is tinted blue; both use the
 					// same bundle sprite.
-					var stocks = DLC3Content.Buffs.JumpDamageStrikeCharge as BuffDefStockThresholdIcon;
-					ReplaceIcon(stocks, "9E9E9E", nameOverride: "texJumpDamageStrikeChargedIcon");
-					ReplaceIcon(stocks, 0, "24CFFF", true, "texJumpDamageStrikeChargedIcon");
+					var strikeCharge = DLC3Content.Buffs.JumpDamageStrikeCharge as BuffDefStockThresholdIcon;
+					ReplaceIcon(strikeCharge, "9E9E9E", nameOverride: "texJumpDamageStrikeChargedIcon");
+					ReplaceIcon(strikeCharge, 0, "24CFFF", true, "texJumpDamageStrikeChargedIcon");
 				}
 
 				if (IconConfig.earthboundVessel.Value) {
@@ -249,12 +249,12 @@ namespace SimplifiedBuffIcons {
 		/// as it is. The parse result is not checked.
 		/// </summary>
 		public static void ReplaceIcon(this BuffDef buff, string colour, [CanBeNull] string nameOverride = null) {
-			bool prependHashtag = colour.StartsWith("#");
-			if (!prependHashtag)
+			bool hasHash = colour.StartsWith("#");
+			if (!hasHash)
 				colour = $"#{colour}";
 			
-			ColorUtility.TryParseHtmlString(colour, out var parseHtmlString);
-			ReplaceIcon(buff, parseHtmlString, nameOverride: nameOverride);
+			ColorUtility.TryParseHtmlString(colour, out var parsedColour);
+			ReplaceIcon(buff, parsedColour, nameOverride: nameOverride);
 		}
 
 		public static void ReplaceIcon(this BuffDef buff, Color colour, [CanBeNull] string nameOverride = null) {
@@ -359,12 +359,12 @@ namespace SimplifiedBuffIcons {
 				Graphics.Blit(source, renderTexture);
 				var previousRenderTexture = RenderTexture.active;
 				RenderTexture.active = renderTexture;
-				var readableText = new Texture2D(source.width, source.height);
-				readableText.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
-				readableText.Apply();
+				var readableTexture = new Texture2D(source.width, source.height);
+				readableTexture.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
+				readableTexture.Apply();
 				RenderTexture.active = previousRenderTexture;
 				RenderTexture.ReleaseTemporary(renderTexture);
-				return readableText;
+				return readableTexture;
 			}
 
 			if (!IconConfig.debugMode.Value)

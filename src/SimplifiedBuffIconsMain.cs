@@ -61,11 +61,11 @@ namespace SimplifiedBuffIcons
             // Does nothing unless the debug setting is enabled.
             if (!IconConfig.debugMode.Value) { return; }
             if (PlayerCharacterMasterController.instances.Count == 0) { return; }
-            var aih = PlayerCharacterMasterController.instances[0].body;
-            if (aih == null) { return; }
+            var body = PlayerCharacterMasterController.instances[0].body;
+            if (body == null) { return; }
             // Adds one stack per entry, so a buff listed twice gets two stacks.
             foreach (var buff in buffsToGive)
-                aih.AddUnmanagedBuff(buff, 1);
+                body.AddUnmanagedBuff(buff, 1);
         }
     }
 }
